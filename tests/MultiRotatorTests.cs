@@ -56,17 +56,16 @@ public class MultiRotatorTests
     [Fact]
     public void RotateRendersDistinctRandomItemsCappedAtTheRows()
     {
-        var all = new[] { "a", "b", "c", "d", "q" }.Select(k =>
-            "<a href=\"/" + k + "\"><img src=\"" + k + ".png\" alt=\"" + k.ToUpper() + "\" border=\"0\"></a>").ToArray();
+        var names = new[] { "a", "b", "c", "d", "q" };
+        Func<string, string> image = k => "<img src=\"" + k + ".png\" alt=\"" + k.ToUpper() + "\" border=\"0\">";
 
         var four = Render("Rotate", "DataSource=\"items.xml\"").Split(new[] { "<br />" }, StringSplitOptions.None);
         Assert.Equal(4, four.Length);
         Assert.Equal(4, four.Distinct().Count());
-        Assert.Subset(all.ToHashSet(), four.ToHashSet());
+        Assert.Subset(names.Select(k => "<a href=\"/" + k + "\">" + image(k) + "</a>").ToHashSet(), four.ToHashSet());
 
         var capped = Render("RotateCapped", "DataSource=\"items.xml\" NumberOfItems=\"9\" ImageLink=\"false\" Separator=\"|\"").Split('|');
-        Assert.Equal(new[] { "a", "b", "c", "d", "q" }.Select(k =>
-            "<img src=\"" + k + ".png\" alt=\"" + k.ToUpper() + "\" border=\"0\">"), capped.OrderBy(s => s));
+        Assert.Equal(names.Select(image), capped.OrderBy(s => s));
     }
 
     [Fact]
