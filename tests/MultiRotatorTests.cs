@@ -98,11 +98,12 @@ public class MultiRotatorTests
     {
         var host = Host.Value;
         string file = Path.Combine(Site, "cache.xml");
-        File.WriteAllText(file, Items.Replace("o'clock", "old"));
+        string items = Items.Replace("o'clock", "old");
+        File.WriteAllText(file, items);
         string attributes = "DataSource=\"cache.xml\" FilterValue=\"old\" ImageLink=\"false\"";
         Assert.Equal("<img src=\"q.png\" alt=\"Q\" border=\"0\">", Render("Cache", attributes));
 
-        File.WriteAllText(file, Items.Replace("o'clock", "old").Replace("q.png", "new.png"));
+        File.WriteAllText(file, items.Replace("q.png", "new.png"));
         var watch = Stopwatch.StartNew();
         string html;
         while ((html = host.Get("Cache.aspx")).Contains("q.png") && watch.Elapsed < TimeSpan.FromSeconds(20))

@@ -8,6 +8,8 @@ using Xunit;
 
 public class ThreadPoolClientTests
 {
+    private const string Prefix = "Called on thread with ID :";
+
     private class LineListener : TraceListener
     {
         public readonly BlockingCollection<string> Lines = new BlockingCollection<string>();
@@ -33,8 +35,8 @@ public class ThreadPoolClientTests
                     string line;
                     do
                         Assert.True(listener.Lines.TryTake(out line, TimeSpan.FromSeconds(10)), "no trace line");
-                    while (!line.StartsWith("Called on thread with ID :"));
-                    ids[n] = line.Substring("Called on thread with ID :".Length);
+                    while (!line.StartsWith(Prefix));
+                    ids[n] = line.Substring(Prefix.Length);
                 }
                 Assert.Equal(ids[0], ids[1]);
                 Assert.NotEqual(Thread.CurrentThread.GetHashCode().ToString(), ids[0]);
