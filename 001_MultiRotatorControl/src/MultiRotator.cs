@@ -163,19 +163,16 @@ namespace MultiRotatorControl
            // quotes in the value are doubled so the value stays inside the quoted filter literal.
            if ((FilterField.Length > 0) & (FilterValue.Length > 0))
                 dv.RowFilter = FilterField + "='" + FilterValue.Replace("'", "''") + "'";
-            DataRowView drv;
-            int x;
             int loopcount = NumberOfItems;
             // This caps the count at the number of matching rows, so a filter that matches nothing
             // renders nothing.
             if (loopcount > dv.Count) loopcount = dv.Count;
             Random rnd = new Random();
-            int i;
-            for (x = 0; x <= loopcount - 1; x++) {
+            for (int x = 0; x < loopcount; x++) {
                // The index is drawn from the rows still in the view, which shrinks by one each
                // pass. For example, with 5 rows the draws are from 5, then 4, then 3.
-               i = rnd.Next(dv.Count);
-                drv = dv[i];
+                int i = rnd.Next(dv.Count);
+                DataRowView drv = dv[i];
                 // Top and Left captions go before the image; Top adds a line break after the
                 // caption, and Left does not.
                 if (ShowCaptions)
@@ -193,7 +190,7 @@ namespace MultiRotatorControl
                         output.Write(this.BuildCaption(drv));
                 // The separator goes between items, and after the last one only when
                 // TrailingSeparator is set.
-                if ((x + 1) < loopcount | TrailingSeparator) output.Write(Separator);
+                if ((x + 1) < loopcount || TrailingSeparator) output.Write(Separator);
                 // Deleting the shown row removes it from the view, so one render never shows the
                 // same row twice.
                 drv.Delete();
@@ -210,8 +207,7 @@ namespace MultiRotatorControl
         }
         
         private string BuildImage(DataRowView drv) {
-            string s;
-            s = "<img src=\"" + drv[ImageField].ToString() + "\" alt=\"" + drv[ImageAltField].ToString() + "\" border=\"0\">";                    
+            string s = "<img src=\"" + drv[ImageField].ToString() + "\" alt=\"" + drv[ImageAltField].ToString() + "\" border=\"0\">";
             if (ImageLink)
                 s = WrapLink(drv, s);
             return s;
